@@ -164,6 +164,12 @@ namespace FastPrint
         public string LegacyId => Path.GetFileName(AssemblyPath);
     }
 
+    internal enum PrintTargetKind
+    {
+        Printer,
+        Plugin
+    }
+
     internal sealed class PrintTarget
     {
         private PrintTarget(PrintTargetKind kind, string displayName,
